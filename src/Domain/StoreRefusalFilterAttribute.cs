@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TELTATRO.VideoProducerContext.Core.Domain.Storyboards.Commands;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
@@ -24,9 +25,9 @@ public override void OnException(ExceptionContext context)
 {
     int? status = context.Exception switch
     {
-        ArgumentException => 400,
-        KeyNotFoundException => 404,
-        StoryboardChangedException => 409,
+        ArgumentException => StatusCodes.Status400BadRequest,
+        KeyNotFoundException => StatusCodes.Status404NotFound,
+        StoryboardChangedException => StatusCodes.Status409Conflict,
         _ => null
     };
 
@@ -52,7 +53,7 @@ private static string? Title(Exception exception, int status) => exception switc
 {
     StoryboardChangedException or StoryboardTextTooLongException => exception.Message,
     ArgumentException when IsPlainArgumentException(exception) => exception.Message,
-    _ when status == 400 => BadRequestTitle,
+    _ when status == StatusCodes.Status400BadRequest => BadRequestTitle,
     _ => null
 };
 
